@@ -8,12 +8,12 @@ using System.Drawing;
 
 class Program
 {
-    static void Main()
+    static void Main(string[] args)
     {
-        string inputVideoPath = "C:\\Users\\usuario\\Desktop\\Proyecto2rostro\\video.mp4";
-        string targetVideoPath = "C:\\Users\\usuario\\Desktop\\Proyecto2rostro\\video2.mp4";
+        string inputVideoPath = args.Length > 0 ? args[0] : "C:\\Users\\usuario\\Desktop\\Proyecto2rostro\\video.mp4";
+        string targetVideoPath = args.Length > 1 ? args[1] : "C:\\Users\\usuario\\Desktop\\Proyecto2rostro\\video2.mp4";
         
-        string outputDirectory = "C:\\Users\\usuario\\Desktop\\Proyecto2diferencias\\";
+        string outputDirectory = args.Length > 2 ? args[2] : "C:\\Users\\usuario\\Desktop\\Proyecto2diferencias\\";
         
         Image<Bgr, byte> referenceFace = ProcessVideo(inputVideoPath);
 
