@@ -47,12 +47,11 @@ namespace Emgu.CV
 
     public class Image<TColor, TDepth>(Cv.Mat mat) : Cv.Mat(mat)
     {
-        // Program.cs converts only Bgr to Gray and back.
         public Image<TOtherColor, TOtherDepth> Convert<TOtherColor, TOtherDepth>() =>
             new(CvtColor(Channels() == 1 ? Cv.ColorConversionCodes.GRAY2BGR : Cv.ColorConversionCodes.BGR2GRAY));
 
         public new Image<TColor, TDepth> Clone() => new(base.Clone());
-        public Image<TColor, TDepth> Copy(Rectangle rect) => new(SubMat(new Cv.Rect(rect.X, rect.Y, rect.Width, rect.Height)).Clone());
+        public Image<TColor, TDepth> Copy(Rectangle rect) => new(SubMat(rect.Top, rect.Bottom, rect.Left, rect.Right).Clone());
         public Image<TColor, TDepth> Resize(int width, int height, Inter interpolationType) =>
             new(Resize(new Cv.Size(width, height), 0, 0, (Cv.InterpolationFlags)interpolationType));
 
@@ -64,10 +63,10 @@ namespace Emgu.CV
 
     public static class CvInvoke
     {
-        public static void FindContours(Image<Gray, byte> image, VectorOfVectorOfPoint contours, Mat hierarchy, RetrType mode, ChainApproxMethod method) =>
-            Cv.Cv2.FindContours(image, out contours.Points, out _, (Cv.RetrievalModes)mode, (Cv.ContourApproximationModes)method);
+        public static void FindContours(Image<Gray, byte> image, VectorOfVectorOfPoint contours, Mat hierarchy, RetrType mode, ChainApproxMethod method, Point offset) =>
+            Cv.Cv2.FindContours(image, out contours.Points, out _, (Cv.RetrievalModes)mode, (Cv.ContourApproximationModes)method, new(offset.X, offset.Y));
 
         public static void DrawContours(Image<Bgr, byte> image, VectorOfVectorOfPoint contours, int contourIdx, MCvScalar color, int thickness) =>
-            Cv.Cv2.DrawContours(image, contours.Points, contourIdx, new Cv.Scalar(color.V0, color.V1, color.V2), thickness);
+            Cv.Cv2.DrawContours(image, contours.Points, contourIdx, new(color.V0, color.V1, color.V2), thickness);
     }
 }

@@ -8,6 +8,8 @@ using System.Drawing;
 
 class Program
 {
+    static Rectangle faceRect;
+
     static void Main(string[] args)
     {
         string inputVideoPath = args.Length > 0 ? args[0] : "C:\\Users\\usuario\\Desktop\\Proyecto2rostro\\video.mp4";
@@ -38,6 +40,8 @@ class Program
         Image<Bgr, byte> image = frame.ToImage<Bgr, byte>();
 
         Image<Gray, byte> referenceFace = ExtractFace(image);
+        if (referenceFace == null)
+            Environment.Exit(1);
 
         return image;
     }
@@ -48,14 +52,13 @@ class Program
         Rectangle[] faces = faceDetector.DetectMultiScale(frame.Convert<Gray, byte>().Clone(), 1.1, 3);
         if (faces.Length > 0)
         {
-            Rectangle faceRect = faces[0];
+            faceRect = faces[0];
             Image<Gray, byte> face = frame.Copy(faceRect).Convert<Gray, byte>().Clone();
             return face;
         }
         else
         {
             Console.WriteLine("No se detectaron caras en el fotograma.");
-            Environment.Exit(1);
             return null;
         }
     }
@@ -74,17 +77,19 @@ class Program
 
             Image<Bgr, byte> frameImage = frame.ToImage<Bgr, byte>();
             Image<Gray, byte> extractedFace = ExtractFace(frameImage);
+            if (extractedFace == null)
+                continue;
 
-            Image<Gray, byte> resizedReferenceFace = referenceFace.Resize(frameImage.Width, frameImage.Height, Inter.Linear);
+            Image<Gray, byte> resizedReferenceFace = referenceFace.Resize(extractedFace.Width, extractedFace.Height, Inter.Linear);
 
             Image<Bgr, byte> referenceFaceColor = resizedReferenceFace.Convert<Bgr, byte>();
             
-            Image<Gray, byte> grayFrameImage = frameImage.Convert<Gray, byte>();
+            Image<Gray, byte> grayFrameImage = extractedFace;
             Image<Gray, byte> difference = grayFrameImage.AbsDiff(referenceFaceColor.Convert<Gray, byte>());
             difference._ThresholdBinary(new Gray(30), new Gray(255));
 
             VectorOfVectorOfPoint contours = new VectorOfVectorOfPoint();
-            CvInvoke.FindContours(difference, contours, null, RetrType.List, ChainApproxMethod.ChainApproxSimple);
+            CvInvoke.FindContours(difference, contours, null, RetrType.List, ChainApproxMethod.ChainApproxSimple, faceRect.Location);
 
             CvInvoke.DrawContours(frameImage, contours, -1, new MCvScalar(0, 0, 255), 5);
 
