@@ -84,8 +84,7 @@ class Program
 
             Image<Bgr, byte> referenceFaceColor = resizedReferenceFace.Convert<Bgr, byte>();
             
-            Image<Gray, byte> grayFrameImage = extractedFace;
-            Image<Gray, byte> difference = grayFrameImage.AbsDiff(referenceFaceColor.Convert<Gray, byte>());
+            Image<Gray, byte> difference = extractedFace.AbsDiff(referenceFaceColor.Convert<Gray, byte>());
             difference._ThresholdBinary(new Gray(30), new Gray(255));
 
             VectorOfVectorOfPoint contours = new VectorOfVectorOfPoint();
