@@ -17,9 +17,9 @@ class Program
         
         string outputDirectory = args.Length > 2 ? args[2] : "C:\\Users\\usuario\\Desktop\\Proyecto2diferencias\\";
         
-        Image<Bgr, byte> referenceFace = ProcessVideo(inputVideoPath);
+        Image<Bgr, byte> referenceFrame = ProcessVideo(inputVideoPath);
 
-        Image<Gray, byte> extractedFace = ExtractFace(referenceFace);
+        Image<Gray, byte> extractedFace = ExtractFace(referenceFrame);
 
         ProcessAndMarkDifferences(targetVideoPath, extractedFace, outputDirectory);
 
